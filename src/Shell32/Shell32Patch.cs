@@ -1,0 +1,54 @@
+using System;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+namespace Shell32
+{
+    /// <summary>
+    /// A minimal local declaration of the Shell32 COM interfaces, limited to the members this
+    /// program reads. TypeIdentifier, together with the fixed Guid, makes it type-equivalent to the
+    /// interop type, so no interop assembly is referenced.
+    /// </summary>
+    [ComImport()]
+    [Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
+    [DefaultMember("Title")]
+    [TypeIdentifier()]
+    public interface Folder
+    {
+        /// <summary>
+        /// DispId 0 is the default member, matching DefaultMember("Title").
+        /// </summary>
+        [DispId(0)] string Title { [DispId(0)] [MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
+
+    [ComImport()]
+    [Guid("F0D2D8EF-3890-11D2-BF8B-00C04FB93661")]
+    [DefaultMember("Title")]
+    [TypeIdentifier()]
+    public interface Folder2 : Folder
+    {
+        /// <summary>
+        /// Redeclared with new so that Folder2 carries its own vtable slot for Title, ahead of
+        /// Self.
+        /// </summary>
+        [DispId(0)] new string Title { [DispId(0)] [MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get; }
+        /// <summary>
+        /// The DispId must match the type library exactly, because the call is dispatched by this
+        /// number and not by name.
+        /// </summary>
+        [DispId(0x60020000)] FolderItem Self { [DispId(0x60020000)] [MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+    }
+
+    [ComImport()]
+    [Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
+    [DefaultMember("Name")]
+    [TypeIdentifier()]
+    public interface FolderItem
+    {
+        /// <summary>
+        /// The setter is declared so the item can be renamed through COM. Both accessors marshal
+        /// the name as a BSTR.
+        /// </summary>
+        [DispId(0)] string Name { [MethodImpl(MethodImplOptions.InternalCall)] [DispId(0)] [return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall)][param: MarshalAs(UnmanagedType.BStr)] [param: In()] [DispId(0)] set; }
+    }
+}

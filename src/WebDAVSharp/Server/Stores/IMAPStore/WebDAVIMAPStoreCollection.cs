@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using S22.Imap;
+using WebDAVSharp.Server.Stores.BaseClasses;
+
+namespace WebDAVSharp.Server.Stores.IMAPStore
+{
+    /// <summary>
+    /// ファイルツリーのディレクトリ情報
+    /// </summary>
+    internal class WebDavIMAPStoreCollection  : WebDavIMAPStoreItem, IWebDavStoreCollection
+    {
+        private readonly WebDavIMAPStoreCollection _parentCollection;
+        private readonly string _path;
+        private MailboxInfoEx _mailbox;
+
+        /// <summary>
+        /// コレクションを生成
+        /// </summary>
+        /// <param name="parentCollection">親ディレクトリ</param>
+        /// <param name="store">IMAPストア</param>
+        /// <param name="mailbox">メールボックス情報</param>
+        public WebDavIMAPStoreCollection(WebDavIMAPStoreCollection parentCollection, IWebDavIMAPStore store, MailboxInfoEx mailbox)
+            : base(parentCollection, store, mailbox.Name, null, null)
+        {
+            _parentCollection = parentCollection;
+            _mailbox = mailbox;
+            _path = mailbox.Name;
+            _isDirectory = true;
+        }
+
+        #region IWebDavStoreCollection Member
+        /// <summary>
+        /// ディレクトリ情報取得
+        /// </summary>
+        public IEnumerable<IWebDavStoreItem> Items
+        {
+            get
+            {
+                List<IWebDavStoreItem> list = new List<IWebDavStoreItem>();
+
+                var boxinfoex = _store.GetMailBoxInfo(ItemPath);
+                    
+                foreach (var item in boxinfoex)
+                {
+                    // Directory
+                    list.Add(new WebDavIMAPStoreCollection(this, _store, item));
+                }
+
+                // The root holds only mailboxes, no messages.
+                if (ItemPath != "/")
+                {
+                    var mailboxInfo = _store.GetMailBox(ItemPath);
+
+                    // ディレクトリ情報
+                    if (mailboxInfo != null)
+                    {
+                        // The count comes from GetMailboxInfo; placeholder mailboxes report zero
+                        // and show no messages.
+                        if (mailboxInfo.Messages > 0)
+                        {
+                            var uids = _store.Client.Search(SearchCondition.All(), mailboxInfo.Name);
+                            var messages = _store.Client.GetMessages(uids, FetchOptions.HeadersOnly, false, mailboxInfo.Name);
+                            var uidenu = uids.GetEnumerator();
+                            var msgenu = messages.GetEnumerator();
+
+                            // Assumes GetMessages yields one message per UID in the same order,
+                            // pairing them positionally.
+                            while (uidenu.MoveNext())
+                            {
+                                msgenu.MoveNext();
+
+                                // Message-ID ヘッダーが無い場合は後で問い合わせする為に追加しておく
+                                if (msgenu.Current.Headers["Message-ID"] == null)
+                                {
+                                    // The UID goes into Message-ID when that header is missing,
+                                    // because OpenReadStream parses this header as the UID.
+                                    msgenu.Current.Headers.Add("Message-ID", uidenu.Current.ToString());
+                                }
+
+                                // Messages are named by subject, so two messages with the same
+                                // subject share a path and a cache entry.
+                                var path = ItemPath + "/" + msgenu.Current.Subject;
+                                // ディレクトリエントリーにメール情報を追加
+                                list.Add(new WebDavIMAPStoreDocument(this, _store, path, msgenu.Current, mailboxInfo));
+                                // Add keeps any existing entry, so the first message cached under
+                                // a subject path stays.
+                                _store.SetObjectInfo(path, msgenu.Current);
+                            }
+                        }
+                    }
+                }
+                return list.ToArray();
+            }
+        }
+
+        public IWebDavStoreItem CopyItemHere(IWebDavStoreItem source, string destinationName, bool includeContent)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// コレクション作成
+        /// </summary>
+        /// <param name="name">オブジェクト名</param>
+        /// <returns>作成結果</returns>
+        public IWebDavStoreCollection CreateCollection(string name)
+        {
+            // The name is used as given; the returned collection wraps whatever GetMailBox finds,
+            // and a cached mailbox list may not include the new mailbox yet.
+            _store.Client.CreateMailbox(name);
+            var info = _store.GetMailBox(name);
+            return new WebDavIMAPStoreCollection(this, _store, info);
+        }
+
+        /// <summary>
+        /// ドキュメント作成
+        /// </summary>
+        /// <param name="name">オブジェクト名</param>
+        public IWebDavStoreDocument CreateDocument(string name)
+        {
+            // Only builds the item with no message; nothing is stored on the server.
+            var filepath = System.IO.Path.Combine(_path, name);
+            return new WebDavIMAPStoreDocument(this, _store, filepath, null, null);
+        }
+
+        /// <summary>
+        /// 削除
+        /// </summary>
+        /// <param name="item">削除オブジェクト対象</param>
+        public void Delete(IWebDavStoreItem item)
+        {
+            // Calls DeleteMailbox for documents too, since it does not check IsCollection.
+            _store.Client.DeleteMailbox(item.ItemPath);
+        }
+
+        /// <summary>
+        /// アイテムをnameで指定して取得ディレクトリ名 or ファイル名で指定可能
+        /// </summary>
+        public IWebDavStoreItem GetItemByName(string name)
+        {
+            var path = _path + "/" + name;
+
+            try
+            {
+                // キャッシュからオブジェクト取得
+                var mailbox = _store.GetMailBox(name);
+                if (mailbox != null)
+                {
+                    return new WebDavIMAPStoreCollection(this, _store, mailbox);
+                }
+                else
+                {
+                    var obj = _store.GetObjectInfo(path);
+                    if (obj != null)
+                    {
+                        // mailbox is always null on this branch.
+                        return new WebDavIMAPStoreDocument(this, _store, path, obj, mailbox);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+            // Any server error also yields null.
+            return null;
+        }
+
+        /// <summary>
+        /// 無効？
+        /// </summary>
+        public IWebDavStoreItem MoveItemHere(IWebDavStoreItem source, string destinationName)
+        {
+            var destPath = _path + "/" + destinationName;
+            return null;
+        }
+
+        #endregion
+    }
+}
