@@ -11,6 +11,7 @@ using Microsoft.Win32;
 using NetUse.Configuration;
 using WebDAVSharp.Server;
 using WebDAVSharp.Server.Stores.FTPStore;
+using WebDAVSharp.Server.Stores.IMAPStore;
 using static NetUse.Win32API;
 
 namespace NetUse

@@ -47,14 +47,14 @@ namespace NetUse
                 Cursor.Current = Cursors.Default;
                 if (updateInfo != null)
                 {
-                    // The split gives [link, minVersion], and only indexes 0 and 1 exist.
+                    // The split gives [link, minVersion].
                     var parts = updateInfo.Split(';');
                     if (MessageBox.Show(
-                            Application.ProductName + " v" + parts[2] +
+                            Application.ProductName + " v" + parts[1] +
                             " now available. Install now?", Application.ProductName,
                             MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                     {
-                        string downloadUrl = parts[1];
+                        string downloadUrl = parts[0];
                         if (Uri.IsWellFormedUriString(downloadUrl, UriKind.Absolute))
                         {
                             // Starting a URL opens it with the shell's default handler.

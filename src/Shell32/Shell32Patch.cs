@@ -51,4 +51,15 @@ namespace Shell32
         /// </summary>
         [DispId(0)] string Name { [MethodImpl(MethodImplOptions.InternalCall)] [DispId(0)] [return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall)][param: MarshalAs(UnmanagedType.BStr)] [param: In()] [DispId(0)] set; }
     }
+
+    [ComImport()]
+    [Guid("D8F015C0-C278-11CE-A49E-444553540000")]
+    [TypeIdentifier()]
+    public interface Shell
+    {
+        /// <summary>
+        /// Returns the Folder for a path or drive root, passed as a VARIANT.
+        /// </summary>
+        [DispId(0x60020002)] [MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.Interface)] Folder NameSpace([In()] [MarshalAs(UnmanagedType.Struct)] object vDir);
+    }
 }

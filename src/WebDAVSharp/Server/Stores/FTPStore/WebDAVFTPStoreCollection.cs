@@ -141,9 +141,8 @@ namespace WebDAVSharp.Server.Stores.FTPStore
         {
             if (item.IsCollection)
             {
-                // DerefLinks controls how links are treated while the listing for the recursive
-                // delete is read.
-                _store.Client.DeleteDirectory(item.ItemPath, FtpListOption.DerefLinks);
+                // Auto lets FluentFTP choose how the listing for the recursive delete is read.
+                _store.Client.DeleteDirectory(item.ItemPath, FtpListOption.Auto);
             }
             else
             {

@@ -2,7 +2,7 @@ using System.Net.Mail;
 using System.Runtime.Caching;
 using S22.Imap;
 
-namespace WebDAVSharp.Server.Stores.FTPStore
+namespace WebDAVSharp.Server.Stores.IMAPStore
 {
     /// <summary>
     /// Presents an IMAP account as a browsable store, with messages standing in for files and
