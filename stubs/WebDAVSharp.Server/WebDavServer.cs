@@ -69,7 +69,10 @@ namespace WebDAVSharp.Server
             var response = context.Response;
             try
             {
-                response.StatusCode = Answer(context.Request, response);
+                // A body that was written has sent its status with it.
+                var status = Answer(context.Request, response);
+                if (response.StatusCode != status)
+                    response.StatusCode = status;
             }
             catch (Exception ex)
             {
@@ -222,6 +225,7 @@ namespace WebDAVSharp.Server
                 }
                 writer.WriteEndElement();
             }
+            response.StatusCode = 207;
             Write(response, xml.ToArray(), "text/xml; charset=\"utf-8\"");
             return 207;
         }

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using NetUse.Configuration;
+using Xunit;
+
+namespace NetUse.Tests
+{
+    public sealed class FtpDrive : IDisposable
+    {
+        public readonly FtpServer Server = new FtpServer();
+        public readonly NetUseController Controller = new NetUseController();
+        public readonly FTPConnection Connection;
+        public readonly string Url;
+
+        public FtpDrive()
+        {
+            Connection = Server.Connection("F:");
+            Url = Servers.Connect(Controller, Connection);
+        }
+
+        public string Local(string name) => Path.Combine(Server.Folder, name);
+
+        public void Dispose()
+        {
+            Servers.Disconnect(Controller, Connection);
+            Server.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Job 3: an FTP connection as a drive, through NetUseController.ConnectDrive and its WebDAV
+    /// server, each change checked in the FTP server's folder.
+    /// </summary>
+    public class FtpDriveTests : IClassFixture<FtpDrive>
+    {
+        private readonly FtpDrive _drive;
+
+        public FtpDriveTests(FtpDrive drive)
+        {
+            _drive = drive;
+        }
+
+        [Fact]
+        public void ListsReadsAndWritesFiles()
+        {
+            var list = Servers.Dav("PROPFIND", _drive.Url);
+            Assert.Equal(207, list.Status);
+            Assert.Contains("<D:href>/hello.txt</D:href>", list.Body);
+            Assert.Contains("<D:href>/docs/</D:href>", list.Body);
+
+            Assert.Equal((200, "hello from ftp"), Servers.Dav("GET", _drive.Url + "hello.txt"));
+            Assert.Equal(404, Servers.Dav("GET", _drive.Url + "missing.txt").Status);
+
+            Assert.Equal(201, Servers.Dav("PUT", _drive.Url + "new.txt", "uploaded").Status);
+            Assert.Equal("uploaded", File.ReadAllText(_drive.Local("new.txt")));
+        }
+
+        [Fact]
+        public void MakesRenamesCopiesAndDeletes()
+        {
+            File.WriteAllText(_drive.Local("old.txt"), "old");
+            File.WriteAllText(_drive.Local("gone.txt"), "gone");
+
+            Assert.Equal(201, Servers.Dav("MKCOL", _drive.Url + "made").Status);
+            Assert.True(Directory.Exists(_drive.Local("made")));
+
+            Assert.Equal(201, Servers.Dav("MOVE", _drive.Url + "old.txt", destination: "renamed.txt").Status);
+            Assert.False(File.Exists(_drive.Local("old.txt")));
+            Assert.Equal("old", File.ReadAllText(_drive.Local("renamed.txt")));
+
+            Assert.Equal(201, Servers.Dav("COPY", _drive.Url + "renamed.txt", destination: "copy.txt").Status);
+            Assert.Equal("old", File.ReadAllText(_drive.Local("copy.txt")));
+            Assert.True(File.Exists(_drive.Local("renamed.txt")));
+
+            Assert.Equal(204, Servers.Dav("DELETE", _drive.Url + "gone.txt").Status);
+            Assert.False(File.Exists(_drive.Local("gone.txt")));
+        }
+    }
+}
