@@ -1,6 +1,6 @@
 # Builds NetUse with its stand-ins (make), runs every test (make test), starts NetUse (make run).
 STUBS := stubs/win32
-LIBS := $(STUBS)/libmpr.so $(STUBS)/libkernel32.so $(STUBS)/libAdvapi32.so $(STUBS)/libole32.so
+LIBS := $(STUBS)/libmpr.so $(STUBS)/libkernel32.so $(STUBS)/libAdvapi32.so $(STUBS)/libole32.so $(STUBS)/NetUse
 XUNIT := $(HOME)/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
 # Mono finds the Windows stand-ins, ole32 among them, through LD_LIBRARY_PATH; its own config
 # sends kernel32.dll into the runtime itself, so a copy of it sends kernel32.dll to the stand-in.
@@ -11,6 +11,9 @@ RUN_KEY = mkdir -p $$HOME/.mono/registry/CurrentUser/software/microsoft/windows/
 
 all: $(LIBS) $(STUBS)/mono.config
 	dotnet build NetUse.slnx -nologo -v q
+
+$(STUBS)/NetUse: $(STUBS)/NetUse.c
+	gcc -O2 -Wall -o $@ $< $$(pkg-config --libs mono-2)
 
 $(STUBS)/mono.config: /etc/mono/config
 	sed 's|</configuration>|\t<dllmap dll="kernel32.dll" target="libkernel32.so"/>\n&|' $< > $@
@@ -23,6 +26,6 @@ test: all
 	export HOME=$$(mktemp -d) && $(RUN_KEY) && xvfb-run -a mono $(XUNIT) tests/NetUse.Tests/bin/Debug/net48/NetUse.Tests.dll -noappdomain -parallel none
 
 run: all
-	$(RUN_KEY) && mono src/NetUse/bin/Debug/net48/NetUse.exe
+	$(RUN_KEY) && $(STUBS)/NetUse src/NetUse/bin/Debug/net48/NetUse.exe
 
 .PHONY: all test run

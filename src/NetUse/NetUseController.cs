@@ -188,7 +188,7 @@ namespace NetUse
                     connection.Path,
                     connection.Username,
                     connection.Password,
-                    993);
+                    connection.Port);
 
                 store.NotifyEvent += (level, message, exception) =>
                 {

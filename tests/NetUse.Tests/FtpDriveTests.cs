@@ -52,6 +52,7 @@ namespace NetUse.Tests
             Assert.Equal(404, Servers.Dav("GET", _drive.Url + "missing.txt").Status);
 
             Assert.Equal(201, Servers.Dav("PUT", _drive.Url + "new.txt", "uploaded").Status);
+            Assert.Equal((200, "uploaded"), Servers.Dav("GET", _drive.Url + "new.txt"));
             Assert.Equal("uploaded", File.ReadAllText(_drive.Local("new.txt")));
         }
 

@@ -279,9 +279,8 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
             string root = "";
             if (path.Contains("/"))
             {
-                // Starts at index 1 and takes LastIndexOf characters, so the first character of
-                // the path is dropped.
-                root = path.Substring(1, path.LastIndexOf("/"));
+                // A nested name becomes a prefix too: "Inbox/Sub" gives "Inbox/Sub/".
+                root = path + "/";
             }
             else if(path.Length > 0)
             {

@@ -71,13 +71,9 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
                             {
                                 msgenu.MoveNext();
 
-                                // Message-ID ヘッダーが無い場合は後で問い合わせする為に追加しておく
-                                if (msgenu.Current.Headers["Message-ID"] == null)
-                                {
-                                    // The UID goes into Message-ID when that header is missing,
-                                    // because OpenReadStream parses this header as the UID.
-                                    msgenu.Current.Headers.Add("Message-ID", uidenu.Current.ToString());
-                                }
+                                // The UID is kept in a header of its own, because
+                                // OpenReadStream fetches the message by it.
+                                msgenu.Current.Headers["X-UID"] = uidenu.Current.ToString();
 
                                 // Messages are named by subject, so two messages with the same
                                 // subject share a path and a cache entry.
@@ -107,10 +103,12 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
         /// <returns>作成結果</returns>
         public IWebDavStoreCollection CreateCollection(string name)
         {
-            // The name is used as given; the returned collection wraps whatever GetMailBox finds,
-            // and a cached mailbox list may not include the new mailbox yet.
-            _store.Client.CreateMailbox(name);
-            var info = _store.GetMailBox(name);
+            // The mailbox is made inside this one, and the cached mailbox list is dropped so that
+            // GetMailBox finds it.
+            var mailbox = (_path.TrimEnd('/') + "/" + name).TrimStart('/');
+            _store.Client.CreateMailbox(mailbox);
+            _store.Cache.Remove("#mailbox#");
+            var info = _store.GetMailBox(mailbox);
             return new WebDavIMAPStoreCollection(this, _store, info);
         }
 
@@ -140,12 +138,12 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
         /// </summary>
         public IWebDavStoreItem GetItemByName(string name)
         {
-            var path = _path + "/" + name;
+            var path = _path.TrimEnd('/') + "/" + name;
 
             try
             {
                 // キャッシュからオブジェクト取得
-                var mailbox = _store.GetMailBox(name);
+                var mailbox = _store.GetMailBox(path);
                 if (mailbox != null)
                 {
                     return new WebDavIMAPStoreCollection(this, _store, mailbox);
@@ -155,8 +153,8 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
                     var obj = _store.GetObjectInfo(path);
                     if (obj != null)
                     {
-                        // mailbox is always null on this branch.
-                        return new WebDavIMAPStoreDocument(this, _store, path, obj, mailbox);
+                        // The message belongs to this collection's mailbox.
+                        return new WebDavIMAPStoreDocument(this, _store, path, obj, _mailbox);
                     }
                 }
             }

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Mail;
 using System.Web;
+using S22.Imap;
 
 namespace WebDAVSharp.Server.Stores.IMAPStore
 {
@@ -46,11 +47,10 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
         public Stream OpenReadStream()
         {
             var messageid = _mailMessage.Headers["Message-ID"];
-            // Only works when Message-ID holds a UID, as set while listing; a real Message-ID
-            // makes Parse throw.
-            uint uid = uint.Parse(_mailMessage.Headers["Message-ID"]);
-            // The message is fetched in full, replacing the header-only copy.
-            _mailMessage = _store.Client.GetMessage(uid);
+            // The UID was kept in X-UID while listing.
+            uint uid = uint.Parse(_mailMessage.Headers["X-UID"]);
+            // The message is fetched in full from its own mailbox, replacing the header-only copy.
+            _mailMessage = _store.Client.GetMessage(uid, FetchOptions.Normal, true, _mailboxInfo.Name);
             System.IO.MemoryStream stream = new System.IO.MemoryStream();
             // Writes UTF-8 by default; the writer is left undisposed so closing it cannot close
             // the returned stream.

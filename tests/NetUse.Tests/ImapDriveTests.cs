@@ -1,0 +1,88 @@
+using System;
+using NetUse.Configuration;
+using Xunit;
+
+namespace NetUse.Tests
+{
+    public sealed class ImapDrive : IDisposable
+    {
+        public readonly ImapServer Server = new ImapServer();
+        public readonly NetUseController Controller = new NetUseController();
+        public readonly IMAPConnection Connection;
+        public readonly string Url;
+
+        public ImapDrive()
+        {
+            Connection = Server.Connection("I:");
+            Url = Servers.Connect(Controller, Connection);
+        }
+
+        public void Dispose()
+        {
+            Servers.Disconnect(Controller, Connection);
+            Server.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Job 4: an IMAP connection as a drive, through NetUseController.ConnectDrive and its WebDAV
+    /// server, on a dovecot that listens on a port other than 993.
+    /// </summary>
+    public class ImapDriveTests : IClassFixture<ImapDrive>
+    {
+        private readonly ImapDrive _drive;
+
+        public ImapDriveTests(ImapDrive drive)
+        {
+            _drive = drive;
+        }
+
+        private static (int, string) Body((int Status, string Body) response) => (response.Status, response.Body.TrimEnd());
+
+        [Fact]
+        public void ListsMailboxesAndReadsMessages()
+        {
+            var root = Servers.Dav("PROPFIND", _drive.Url);
+            Assert.Equal(207, root.Status);
+            Assert.Contains("<D:href>/INBOX/</D:href>", root.Body);
+            Assert.Contains("<D:href>/Archive/</D:href>", root.Body);
+
+            var inbox = Servers.Dav("PROPFIND", _drive.Url + "INBOX");
+            Assert.Contains("<D:href>/INBOX/Sub/</D:href>", inbox.Body);
+            Assert.Contains("<D:href>/INBOX/Hello</D:href>", inbox.Body);
+            Assert.Contains("<D:href>/INBOX/Report</D:href>", inbox.Body);
+
+            Assert.Equal((200, "Hello body"), Body(Servers.Dav("GET", _drive.Url + "INBOX/Hello")));
+            Assert.Equal(404, Servers.Dav("PROPFIND", _drive.Url + "NoSuchName").Status);
+
+            Assert.Equal(204, Servers.Dav("DELETE", _drive.Url + "Archive").Status);
+            Assert.DoesNotContain("Archive", _drive.Server.Doveadm("mailbox list -u tester").Split('\n'));
+        }
+
+        [Fact]
+        public void OpensNestedMailboxesAndMessagesWithMessageId()
+        {
+            var sub = Servers.Dav("PROPFIND", _drive.Url + "INBOX/Sub");
+            Assert.Equal(207, sub.Status);
+            Assert.Contains("<D:href>/INBOX/Sub/Deep/</D:href>", sub.Body);
+            Assert.Contains("<D:href>/INBOX/Sub/Nested</D:href>", sub.Body);
+
+            Servers.Dav("PROPFIND", _drive.Url + "INBOX");
+            Assert.Equal((200, "Report body"), Body(Servers.Dav("GET", _drive.Url + "INBOX/Report")));
+            Assert.Equal((200, "Nested body"), Body(Servers.Dav("GET", _drive.Url + "INBOX/Sub/Nested")));
+        }
+
+        [Fact]
+        public void MakesMailboxesInsideTheCollection()
+        {
+            Servers.Dav("PROPFIND", _drive.Url + "INBOX");
+            Assert.Equal(201, Servers.Dav("MKCOL", _drive.Url + "INBOX/New").Status);
+            Assert.Equal(201, Servers.Dav("MKCOL", _drive.Url + "NewBox").Status);
+
+            var mailboxes = _drive.Server.Doveadm("mailbox list -u tester").Split('\n');
+            Assert.Contains("INBOX/New", mailboxes);
+            Assert.Contains("NewBox", mailboxes);
+            Assert.DoesNotContain("New", mailboxes);
+        }
+    }
+}

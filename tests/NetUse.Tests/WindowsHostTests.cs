@@ -1,0 +1,95 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Microsoft.Win32;
+using NetUse.Configuration;
+using Xunit;
+
+namespace NetUse.Tests
+{
+    /// <summary>
+    /// Jobs 5, 7, 8, 9 and 11: drive mapping, log and status, the drive label, start at logon and
+    /// the mount points, through NetUseController and the Windows stand-ins.
+    /// </summary>
+    public class WindowsHostTests : IDisposable
+    {
+        private const string MountPoints2 = @"Software\Microsoft\Windows\CurrentVersion\Explorer\MountPoints2";
+        private readonly FtpServer _server = new FtpServer();
+
+        public void Dispose()
+        {
+            _server.Dispose();
+        }
+
+        [Fact]
+        public void ConnectsAndDisconnectsADrive()
+        {
+            var controller = new NetUseController();
+            var connection = _server.Connection("M:");
+            var url = Servers.Connect(controller, connection);
+            Assert.Equal(ConnectionStatus.Connected, connection.Status);
+            var log = connection.Log.Select(e => e.Message).ToList();
+            Assert.Contains($"Connecting M: to {url}", log);
+            Assert.Contains("The operation completed successfully.\r\n", log);
+
+            Servers.Disconnect(controller, connection);
+            Assert.Equal(ConnectionStatus.Disconnected, connection.Status);
+            Assert.Throws<System.Net.WebException>(() => Servers.Dav("PROPFIND", url));
+        }
+
+        [Fact]
+        public void ASecondConnectionOnTheSameLetterFails()
+        {
+            var controller = new NetUseController();
+            var first = _server.Connection("N:");
+            Servers.Connect(controller, first);
+            var second = _server.Connection("N:");
+            controller.Settings.Application.Connetions.Add(second);
+            var disconnected = new ManualResetEventSlim();
+            controller.Disconnected += id => { if (id == second.ID) disconnected.Set(); };
+
+            controller.ConnectDrive(second);
+            Assert.True(disconnected.Wait(30000));
+            Assert.Contains("The local device name is already in use.\r\n", second.Log.Select(e => e.Message));
+            Assert.Equal(ConnectionStatus.Disconnected, second.Status);
+            Servers.Disconnect(controller, first);
+        }
+
+        [Fact]
+        public void LabelsTheDrive()
+        {
+            const string mapPoint = "##localhost@9999#DavWWWRoot";
+            Assert.True(new NetUseController().SetVolumeLabel("L:\\", "Remote Drive", mapPoint));
+            using (var key = Registry.CurrentUser.OpenSubKey(MountPoints2 + "\\" + mapPoint))
+                Assert.Equal("Remote Drive", key.GetValue("_LabelFromReg"));
+        }
+
+        [Fact]
+        public void StaleLocalhostMountPointsAreRemovedAtStart()
+        {
+            using (var mountPoints = Registry.CurrentUser.CreateSubKey(MountPoints2))
+            {
+                mountPoints.CreateSubKey("##localhost@9123#DavWWWRoot").Close();
+                mountPoints.CreateSubKey("##fileserver#share").Close();
+            }
+            new NetUseController();
+            using (var mountPoints = Registry.CurrentUser.OpenSubKey(MountPoints2))
+            {
+                Assert.DoesNotContain("##localhost@9123#DavWWWRoot", mountPoints.GetSubKeyNames());
+                Assert.Contains("##fileserver#share", mountPoints.GetSubKeyNames());
+            }
+        }
+
+        [Fact]
+        public void AutoStartWritesTheRunValue()
+        {
+            const string run = @"Software\Microsoft\Windows\CurrentVersion\Run";
+            var settings = new ApplicationSettings { AutoStart = true };
+            using (var key = Registry.CurrentUser.OpenSubKey(run))
+                Assert.EndsWith("netuse.exe", (string)key.GetValue("netuse"));
+            settings.AutoStart = false;
+            using (var key = Registry.CurrentUser.OpenSubKey(run))
+                Assert.Null(key.GetValue("netuse"));
+        }
+    }
+}
