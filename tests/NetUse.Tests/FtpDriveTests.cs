@@ -76,5 +76,30 @@ namespace NetUse.Tests
             Assert.Equal(204, Servers.Dav("DELETE", _drive.Url + "gone.txt").Status);
             Assert.False(File.Exists(_drive.Local("gone.txt")));
         }
+
+        [Fact]
+        public void ListingsShowTheFoldersOwnEntriesAndTheDrivesChanges()
+        {
+            Assert.DoesNotContain("<D:href>/a.txt</D:href>", Servers.Dav("PROPFIND", _drive.Url).Body);
+
+            Servers.Dav("MKCOL", _drive.Url + "fresh");
+            Servers.Dav("PUT", _drive.Url + "fresh.txt", "fresh");
+            Servers.Dav("COPY", _drive.Url + "hello.txt", destination: "hello-copy.txt");
+            var listing = Servers.Dav("PROPFIND", _drive.Url).Body;
+            Assert.Contains("<D:href>/fresh/</D:href>", listing);
+            Assert.Contains("<D:href>/fresh.txt</D:href>", listing);
+            Assert.Contains("<D:href>/hello-copy.txt</D:href>", listing);
+        }
+
+        [Fact]
+        public void MovesAFolderIntoAnother()
+        {
+            Directory.CreateDirectory(_drive.Local("moving"));
+            File.WriteAllText(_drive.Local("moving/m.txt"), "m");
+
+            Assert.Equal(201, Servers.Dav("MOVE", _drive.Url + "moving", destination: "docs/moved").Status);
+            Assert.Equal("m", File.ReadAllText(_drive.Local("docs/moved/m.txt")));
+            Assert.False(Directory.Exists(_drive.Local("moving")));
+        }
     }
 }

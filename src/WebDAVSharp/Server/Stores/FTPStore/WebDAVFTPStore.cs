@@ -118,9 +118,9 @@ namespace WebDAVSharp.Server.Stores.FTPStore
             FtpListItem[] fileList = _cache[path] as FtpListItem[];
             if (fileList == null || fileList.Length == 0)
             {
-                // A recursive listing fills in every descendant, and each entry is cached below so
-                // later GetObjectInfo calls avoid round trips.
-                fileList = Client.GetListing(path, FtpListOption.Recursive);
+                // The folder's own entries are listed, and each is cached below so later
+                // GetObjectInfo calls avoid round trips.
+                fileList = Client.GetListing(path);
                 // キャッシュセット
                 if (fileList != null)
                 {

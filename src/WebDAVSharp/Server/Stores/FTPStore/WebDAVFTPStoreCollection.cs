@@ -94,6 +94,7 @@ namespace WebDAVSharp.Server.Stores.FTPStore
             {
                 // アップロード
                 _store.Client.UploadFile(tmp, destinationPath, FtpRemoteExists.Overwrite);
+                _store.Cache.Remove(ItemPath);
             }
             // The temp file is removed whether or not the upload ran; an exception above skips
             // this.
@@ -115,6 +116,7 @@ namespace WebDAVSharp.Server.Stores.FTPStore
             // also creates missing parents.
             var filepath = System.IO.Path.Combine(_path, name).Replace("\\", "/");
             _store.Client.CreateDirectory(filepath, true);
+            _store.Cache.Remove(ItemPath);
             return new WebDavFTPStoreCollection(this, _store, filepath);
         }
 
@@ -205,7 +207,7 @@ namespace WebDAVSharp.Server.Stores.FTPStore
         }
 
         /// <summary>
-        /// Returns null for an invalid name, on failure, and after a successful directory move.
+        /// Returns null for an invalid name and on failure.
         /// </summary>
         public IWebDavStoreItem MoveItemHere(IWebDavStoreItem source, string destinationName)
         {
@@ -231,9 +233,12 @@ namespace WebDAVSharp.Server.Stores.FTPStore
                     if (source.IsCollection)
                     {
                         // AddToEnd applies when the destination directory already exists.
-                        _store.Client.MoveDirectory(source.ItemPath, destPath, FtpRemoteExists.AddToEnd);
-                        _store.Cache.Remove(source.ParentCollection.ItemPath);
-                        _store.Cache.Remove(source.ItemPath);
+                        if (_store.Client.MoveDirectory(source.ItemPath, destPath, FtpRemoteExists.AddToEnd))
+                        {
+                            _store.Cache.Remove(source.ParentCollection.ItemPath);
+                            _store.Cache.Remove(source.ItemPath);
+                            return new WebDavFTPStoreItem(this, _store, destPath);
+                        }
                     }
                     else
                     {

@@ -54,6 +54,8 @@ namespace WebDAVSharp.Server.Stores.FTPStore
         /// <param name="append">アペンドフラグ</param>
         public Stream OpenWriteStream(Boolean append)
         {
+            // The folder's cached listing is dropped, so that it shows what is written here.
+            _store.Cache.Remove(ParentCollection.ItemPath);
             // Append continues the remote file; otherwise OpenWrite writes it from the start.
             if (append)
             {
