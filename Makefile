@@ -1,7 +1,7 @@
 # Builds NetUse with its stand-ins (make), runs every test (make test), starts NetUse (make run).
 STUBS := stubs/win32
 LIBS := $(STUBS)/libmpr.so $(STUBS)/libkernel32.so $(STUBS)/libAdvapi32.so $(STUBS)/libole32.so $(STUBS)/NetUse
-XUNIT := $(HOME)/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
+XUNIT := $(or $(NUGET_PACKAGES),$(HOME)/.nuget/packages)/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
 # Mono finds the Windows stand-ins, ole32 among them, through LD_LIBRARY_PATH; its own config
 # sends kernel32.dll into the runtime itself, so a copy of it sends kernel32.dll to the stand-in.
 export LD_LIBRARY_PATH := $(CURDIR)/$(STUBS):$(LD_LIBRARY_PATH)
