@@ -31,7 +31,7 @@ namespace NetUse
             _controller.LogEvent += traceEvent => OnUiThread(() =>
             {
                 if (Selected?.ID == traceEvent.ConnectionID)
-                    lstLog.Items.Add(traceEvent.Level + ": " + traceEvent.Message);
+                    ShowLog();
             });
             _controller.Connected += connectionId => OnUiThread(() =>
             {
@@ -104,11 +104,22 @@ namespace NetUse
             txtName.Text = connection?.Name ?? "";
             cmbDriveLetter.SelectedItem = connection?.DriveLetter;
             propertyGrid.SelectedObject = connection;
+            ShowLog();
+        }
+
+        /// <summary>
+        /// Shows the selected connection's log, newest entry last and in view.
+        /// </summary>
+        private void ShowLog()
+        {
+            lstLog.BeginUpdate();
             lstLog.Items.Clear();
-            var log = connection == null ? null : _controller.FindConnection(connection.ID)?.Log;
+            var log = Selected == null ? null : _controller.FindConnection(Selected.ID)?.Log;
             if (log != null)
                 foreach (var traceEvent in log.ToArray())
                     lstLog.Items.Add(traceEvent.Level + ": " + traceEvent.Message);
+            lstLog.EndUpdate();
+            lstLog.TopIndex = Math.Max(0, lstLog.Items.Count - 1);
         }
 
         private void AddConnection(BaseConnectionInfo connection, string name)
