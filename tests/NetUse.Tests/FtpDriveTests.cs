@@ -1,30 +1,18 @@
-using System;
 using System.IO;
-using NetUse.Configuration;
 using Xunit;
 
 namespace NetUse.Tests
 {
-    public sealed class FtpDrive : IDisposable
+    public sealed class FtpDrive : Drive
     {
         public readonly FtpServer Server = new FtpServer();
-        public readonly NetUseController Controller = new NetUseController();
-        public readonly FTPConnection Connection;
-        public readonly string Url;
 
         public FtpDrive()
         {
-            Connection = Server.Connection("F:");
-            Url = Servers.Connect(Controller, Connection);
+            Connect(Server, Server.Connection("F:"));
         }
 
         public string Local(string name) => Path.Combine(Server.Folder, name);
-
-        public void Dispose()
-        {
-            Servers.Disconnect(Controller, Connection);
-            Server.Dispose();
-        }
     }
 
     /// <summary>

@@ -1,26 +1,14 @@
-using System;
-using NetUse.Configuration;
 using Xunit;
 
 namespace NetUse.Tests
 {
-    public sealed class ImapDrive : IDisposable
+    public sealed class ImapDrive : Drive
     {
         public readonly ImapServer Server = new ImapServer();
-        public readonly NetUseController Controller = new NetUseController();
-        public readonly IMAPConnection Connection;
-        public readonly string Url;
 
         public ImapDrive()
         {
-            Connection = Server.Connection("I:");
-            Url = Servers.Connect(Controller, Connection);
-        }
-
-        public void Dispose()
-        {
-            Servers.Disconnect(Controller, Connection);
-            Server.Dispose();
+            Connect(Server, Server.Connection("I:"));
         }
     }
 

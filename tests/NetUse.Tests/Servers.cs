@@ -135,6 +135,30 @@ namespace NetUse.Tests
     }
 
     /// <summary>
+    /// A drive connected through its own NetUseController to a test server, for a test class.
+    /// </summary>
+    public abstract class Drive : IDisposable
+    {
+        public readonly NetUseController Controller = new NetUseController();
+        public BaseConnectionInfo Connection { get; private set; }
+        public string Url { get; private set; }
+        private IDisposable _server;
+
+        protected void Connect(IDisposable server, BaseConnectionInfo connection)
+        {
+            _server = server;
+            Connection = connection;
+            Url = Servers.Connect(Controller, connection);
+        }
+
+        public void Dispose()
+        {
+            Servers.Disconnect(Controller, Connection);
+            _server.Dispose();
+        }
+    }
+
+    /// <summary>
     /// pyftpdlib, run by Debian's python3, over a folder holding hello.txt and docs/a.txt.
     /// </summary>
     public sealed class FtpServer : IDisposable
