@@ -23,7 +23,7 @@ $(STUBS)/lib%.so: $(STUBS)/%.c
 
 # The tests run with a home of their own, so that they leave the user's settings alone.
 test: all
-	export HOME=$$(mktemp -d) && $(RUN_KEY) && xvfb-run -a mono $(XUNIT) tests/NetUse.Tests/bin/Debug/net48/NetUse.Tests.dll -noappdomain -parallel none
+	export HOME=$$(mktemp -d) && $(RUN_KEY) && xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" mono $(XUNIT) tests/NetUse.Tests/bin/Debug/net48/NetUse.Tests.dll -noappdomain -parallel none
 
 run: all
 	$(RUN_KEY) && $(STUBS)/NetUse src/NetUse/bin/Debug/net48/NetUse.exe
