@@ -219,6 +219,9 @@ namespace NetUse
         {
             _settings.Application.CheckForUpdates = chkCheckForUpdates.Checked;
             _settings.Application.AutoStart = chkAutoStart.Checked;
+            // The saved copies take over from the running connections, with their status.
+            foreach (var connection in _settings.Application.Connetions)
+                connection.Status = (_controller.FindConnection(connection.ID) ?? connection).Status;
             _controller.SaveSettings(_settings);
             CopySettings();
         }

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Mail;
 using System.Web;
-using S22.Imap;
 
 namespace WebDAVSharp.Server.Stores.IMAPStore
 {
@@ -50,7 +49,7 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
             // The UID was kept in X-UID while listing.
             uint uid = uint.Parse(_mailMessage.Headers["X-UID"]);
             // The message is fetched in full from its own mailbox, replacing the header-only copy.
-            _mailMessage = _store.Client.GetMessage(uid, FetchOptions.Normal, true, _mailboxInfo.Name);
+            _mailMessage = _store.Client.GetMessage(uid, mailbox: _mailboxInfo.Name);
             System.IO.MemoryStream stream = new System.IO.MemoryStream();
             // Writes UTF-8 by default; the writer is left undisposed so closing it cannot close
             // the returned stream.
