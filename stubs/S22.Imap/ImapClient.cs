@@ -39,7 +39,7 @@ namespace S22.Imap
         {
             var folder = _client.GetFolder(mailbox ?? DefaultMailbox);
             folder.Status(StatusItems.Count | StatusItems.Unread | StatusItems.UidNext);
-            var info = new MailboxInfo
+            return new MailboxInfo
             {
                 Name = folder.FullName,
                 Flags = Enum.GetValues(typeof(MailboxFlag)).Cast<MailboxFlag>()
@@ -48,13 +48,6 @@ namespace S22.Imap
                 Unread = folder.Unread,
                 NextUID = folder.UidNext?.Id ?? 0
             };
-            if (_client.Capabilities.HasFlag(MailKit.Net.Imap.ImapCapabilities.Quota))
-            {
-                var quota = folder.GetQuota();
-                info.UsedStorage = (ulong)(quota.CurrentStorageSize ?? 0) * 1024;
-                info.FreeStorage = (ulong)((quota.StorageLimit ?? 0) - (quota.CurrentStorageSize ?? 0)) * 1024;
-            }
-            return info;
         }
 
         public IEnumerable<uint> Search(SearchCondition criteria, string mailbox = null)
