@@ -13,6 +13,7 @@ namespace S22.Imap
     {
         private const string DefaultMailbox = "INBOX";
         private readonly MailKit.Net.Imap.ImapClient _client = new MailKit.Net.Imap.ImapClient();
+        private IMailFolder _selected;
 
         /// <summary>
         /// Connects at once; with ssl the connection is TLS from the first byte and the server's
@@ -101,8 +102,14 @@ namespace S22.Imap
         private IMailFolder Open(string mailbox)
         {
             var folder = _client.GetFolder(mailbox ?? DefaultMailbox);
-            if (!folder.IsOpen || folder.Access != FolderAccess.ReadWrite)
+            // A failed SELECT leaves no mailbox selected, while MailKit still counts the last one
+            // open; so a folder counts as selected only once its own SELECT has succeeded.
+            if (folder != _selected || !folder.IsOpen || folder.Access != FolderAccess.ReadWrite)
+            {
+                _selected = null;
                 folder.Open(FolderAccess.ReadWrite);
+                _selected = folder;
+            }
             return folder;
         }
     }

@@ -40,16 +40,19 @@ namespace NetUse.Tests
             Assert.Contains("<D:href>/INBOX/Hello</D:href>", inbox.Body);
             Assert.Contains("<D:href>/INBOX/Report</D:href>", inbox.Body);
 
-            Assert.Equal((200, "Hello body"), Body(Servers.Dav("GET", _drive.Url + "INBOX/Hello")));
             Assert.Equal(404, Servers.Dav("PROPFIND", _drive.Url + "NoSuchName").Status);
+            Assert.Equal((200, "Hello body"), Body(Servers.Dav("GET", _drive.Url + "INBOX/Hello")));
 
             Assert.Equal(204, Servers.Dav("DELETE", _drive.Url + "Archive").Status);
             Assert.DoesNotContain("Archive", _drive.Server.Doveadm("mailbox list -u tester").Split('\n'));
+            Assert.DoesNotContain("<D:href>/Archive/</D:href>", Servers.Dav("PROPFIND", _drive.Url).Body);
         }
 
         [Fact]
         public void OpensNestedMailboxesAndMessagesWithMessageId()
         {
+            // Nothing lists INBOX/Sub/Deep, so its message is found by its path alone.
+            Assert.Equal((200, "Plan body"), Body(Servers.Dav("GET", _drive.Url + "INBOX/Sub/Deep/Plan")));
             var sub = Servers.Dav("PROPFIND", _drive.Url + "INBOX/Sub");
             Assert.Equal(207, sub.Status);
             Assert.Contains("<D:href>/INBOX/Sub/Deep/</D:href>", sub.Body);

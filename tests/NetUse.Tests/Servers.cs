@@ -242,6 +242,7 @@ service imap-login {{
             Save("INBOX", "Hello", null, "Hello body");
             Save("INBOX", "Report", "<report@example.test>", "Report body");
             Save("INBOX/Sub", "Nested", "<nested@example.test>", "Nested body");
+            Save("INBOX/Sub/Deep", "Plan", null, "Plan body");
             Save("Archive", "Old", null, "Old body");
         }
 

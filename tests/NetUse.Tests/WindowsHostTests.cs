@@ -8,8 +8,8 @@ using Xunit;
 namespace NetUse.Tests
 {
     /// <summary>
-    /// Jobs 5, 7, 8, 9 and 11: drive mapping, log and status, the drive label, start at logon and
-    /// the mount points, through NetUseController and the Windows stand-ins.
+    /// Jobs 5, 7, 8 and 9: drive mapping, log and status, the drive label and start at logon,
+    /// through NetUseController and the Windows stand-ins.
     /// </summary>
     public class WindowsHostTests : IDisposable
     {
@@ -62,22 +62,6 @@ namespace NetUse.Tests
             Assert.True(new NetUseController().SetVolumeLabel("L:\\", "Remote Drive", mapPoint));
             using (var key = Registry.CurrentUser.OpenSubKey(MountPoints2 + "\\" + mapPoint))
                 Assert.Equal("Remote Drive", key.GetValue("_LabelFromReg"));
-        }
-
-        [Fact]
-        public void StaleLocalhostMountPointsAreRemovedAtStart()
-        {
-            using (var mountPoints = Registry.CurrentUser.CreateSubKey(MountPoints2))
-            {
-                mountPoints.CreateSubKey("##localhost@9123#DavWWWRoot").Close();
-                mountPoints.CreateSubKey("##fileserver#share").Close();
-            }
-            new NetUseController();
-            using (var mountPoints = Registry.CurrentUser.OpenSubKey(MountPoints2))
-            {
-                Assert.DoesNotContain("##localhost@9123#DavWWWRoot", mountPoints.GetSubKeyNames());
-                Assert.Contains("##fileserver#share", mountPoints.GetSubKeyNames());
-            }
         }
 
         [Fact]

@@ -190,14 +190,18 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
             }
 
             // Messages are found by subject equal to the last path segment, because items are
-            // named by subject. With several matches only the first UID is used.
+            // named by subject, in the mailbox that the rest of the path names. With several
+            // matches only the first UID is used.
+            var mailbox = path.Substring(0, path.LastIndexOf('/')).Trim('/');
             var searchCondition = SearchCondition.Subject(Path.GetFileName(path));
-            var uids = Client.Search(searchCondition);
+            var uids = Client.Search(searchCondition, mailbox);
 
             System.Net.Mail.MailMessage mailMessage = null;
             if (uids != null && uids.Any())
             {
-                mailMessage = Client.GetMessage(uids.First(), FetchOptions.HeadersOnly, true);
+                mailMessage = Client.GetMessage(uids.First(), FetchOptions.HeadersOnly, true, mailbox);
+                // The UID is kept in X-UID, as the listing does, for OpenReadStream.
+                mailMessage.Headers["X-UID"] = uids.First().ToString();
                 _cache.Add(path, mailMessage, new CacheItemPolicy() { AbsoluteExpiration = DateTimeOffset.Now.AddSeconds(60) });
             }
 

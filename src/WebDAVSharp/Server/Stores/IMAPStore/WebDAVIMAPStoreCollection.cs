@@ -129,8 +129,10 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
         /// <param name="item">削除オブジェクト対象</param>
         public void Delete(IWebDavStoreItem item)
         {
-            // Calls DeleteMailbox for documents too, since it does not check IsCollection.
+            // Calls DeleteMailbox for documents too, since it does not check IsCollection. The
+            // cached mailbox list is dropped, as CreateCollection does, so the mailbox lists no more.
             _store.Client.DeleteMailbox(item.ItemPath);
+            _store.Cache.Remove("#mailbox#");
         }
 
         /// <summary>
