@@ -89,9 +89,9 @@ namespace NetUse
 
         public void DisconnectAll()
         {
-            // Connections disabled since they were mounted are skipped here, so their servers keep
-            // running.
-            foreach (BaseConnectionInfo connection in Settings.Application.Connetions.Where(x => x.Enabled))
+            // Connections disabled since they were mounted are torn down too, while their servers
+            // are still registered.
+            foreach (BaseConnectionInfo connection in Settings.Application.Connetions.Where(x => x.Enabled || _connections.ContainsKey(x.ID)))
             {
                 try
                 {
@@ -135,13 +135,13 @@ namespace NetUse
         }
 
         /// <summary>
-        /// This has the same test as IsConnected plus a null drive-letter guard; ConnectDrive uses
-        /// it to reuse an existing server and only remap the drive.
+        /// A server is registered for the ID but the drive letter no longer resolves; ConnectDrive
+        /// uses it to reuse the existing server and only remap the drive.
         /// </summary>
         public bool IsDisconnected(BaseConnectionInfo connection)
         {
             if (connection.DriveLetter == null) return false;
-            if (_connections.ContainsKey(connection.ID) && Directory.Exists(connection.DriveLetter))
+            if (_connections.ContainsKey(connection.ID) && !Directory.Exists(connection.DriveLetter))
                 return true;
 
             return false;
@@ -171,8 +171,10 @@ namespace NetUse
                 if (connection.Log != null)
                     connection.Log.Clear();
 
-                // If a server already exists for this ID, only the drive mapping is redone and no
-                // second server is started.
+                // A connected drive is left as it is. If a server already exists for this ID, only
+                // the drive mapping is redone and no second server is started.
+                if (IsConnected(connection))
+                    return;
                 if (IsDisconnected(connection))
                 {
                     ConnectionDescriptor cd = _connections[connection.ID];
@@ -222,7 +224,8 @@ namespace NetUse
                 server.Start(uriPrefix.ToString());
 
                 // The server is registered only after Start succeeds; Add throws if the ID is
-                // already present.
+                // already present. Mapping threads remove entries too, so the dictionary is locked.
+                lock (_connections)
                 _connections.Add(connection.ID, new ConnectionDescriptor
                 {
                     DriveLetter = connection.DriveLetter,
@@ -235,8 +238,17 @@ namespace NetUse
                 // method returns.
                 NetAddConnection(connection.ID, connection.DriveLetter, uriPrefix);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A failure to reach the server or start the store is kept on the connection's log.
+                if (LogEvent != null)
+                    LogEvent.Invoke(new NetUseTraceEvent
+                    {
+                        ConnectionID = connection.ID,
+                        Level = TraceLevel.Error,
+                        Message = ex.Message,
+                        Exception = ex
+                    });
             }
         }
 
@@ -249,6 +261,8 @@ namespace NetUse
             if (connection.Log != null)
                 connection.Log.Clear();
 
+            if (IsConnected(connection))
+                return;
             if (IsDisconnected(connection))
             {
                 ConnectionDescriptor cd = _connections[connection.ID];
@@ -317,6 +331,7 @@ namespace NetUse
 
             connection.MapPoint = $"##localhost@{port}#DavWWWRoot";
             server.Start(uriPrefix.ToString());
+            lock (_connections)
             _connections.Add(connection.ID, new ConnectionDescriptor
             {
                 DriveLetter = connection.DriveLetter,
@@ -336,6 +351,7 @@ namespace NetUse
             if (connection.DriveLetter == null)
                 return;
 
+            lock (_connections)
             if (_connections.ContainsKey(connection.ID))
             {
                 var cd = _connections[connection.ID];
@@ -484,15 +500,16 @@ namespace NetUse
                     });
 
                 // On success the status is set and Connected is raised on this worker thread. On
-                // failure the server is torn down again through DisconnectDrive.
+                // failure the server of a connection the settings still hold is torn down again
+                // through DisconnectDrive.
                 if (result == 0)
                 {
                     // The lookup happens inside the thread; if the connection was removed from
-                    // settings in the meantime, connection is null here.
-                    connection.Status = ConnectionStatus.Connected;
+                    // settings in the meantime, connection is null here and has no status to set.
+                    if (connection != null) connection.Status = ConnectionStatus.Connected;
                     if (Connected != null) Connected(connectionId);
                 }
-                else
+                else if (connection != null)
                 {
                     connection.Status = ConnectionStatus.Disconnected;
                     DisconnectDrive(connection);
@@ -510,7 +527,7 @@ namespace NetUse
         /// </summary>
         public static void SetAutoStartTrayApp(bool enabled)
         {
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true))
             if (rk != null)
             {
                 if (enabled)

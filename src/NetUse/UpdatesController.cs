@@ -76,8 +76,8 @@ namespace NetUse
         }
         /// <summary>
         /// Returns true when newVer is greater, compared number by number. Example: 1.2.10 vs 1.2.9
-        /// is true and 1.2 vs 1.3 is false. It assumes curVer has at least as many parts and
-        /// int.Parse throws on anything that is not a number.
+        /// is true, and 1.2 vs 1.3 and 1.2 vs 1.2.0.0 are false. It assumes curVer has at least as
+        /// many parts and int.Parse throws on anything that is not a number.
         /// </summary>
         public static bool VersionCompare(string newVer, string curVer)
         {
@@ -90,7 +90,7 @@ namespace NetUse
                     return false;
                 if (int.Parse(newV[i]) != int.Parse(curV[i])) return true;
             }
-            return true;
+            return false;
         }
     }
 }

@@ -33,10 +33,14 @@ namespace Shell32
         /// </summary>
         [DispId(0)] new string Title { [DispId(0)] [MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get; }
         /// <summary>
+        /// Keeps the slots of Folder's other nine members, which come before Self.
+        /// </summary>
+        void _VtblGap1_9();
+        /// <summary>
         /// The DispId must match the type library exactly, because the call is dispatched by this
         /// number and not by name.
         /// </summary>
-        [DispId(0x60020000)] FolderItem Self { [DispId(0x60020000)] [MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+        [DispId(0x60030000)] FolderItem Self { [DispId(0x60030000)] [MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.Interface)] get; }
     }
 
     [ComImport()]
@@ -45,6 +49,10 @@ namespace Shell32
     [TypeIdentifier()]
     public interface FolderItem
     {
+        /// <summary>
+        /// Keeps the slots of Application and Parent, which come before Name.
+        /// </summary>
+        void _VtblGap1_2();
         /// <summary>
         /// The setter is declared so the item can be renamed through COM. Both accessors marshal
         /// the name as a BSTR.
@@ -57,6 +65,10 @@ namespace Shell32
     [TypeIdentifier()]
     public interface Shell
     {
+        /// <summary>
+        /// Keeps the slots of Application and Parent, which come before NameSpace.
+        /// </summary>
+        void _VtblGap1_2();
         /// <summary>
         /// Returns the Folder for a path or drive root, passed as a VARIANT.
         /// </summary>

@@ -81,6 +81,16 @@ namespace S22.Imap
             return uids.Select(uid => GetMessage(uid, options, seen, mailbox)).ToList();
         }
 
+        /// <summary>
+        /// Flags the message \Deleted and expunges the mailbox.
+        /// </summary>
+        public void DeleteMessage(uint uid, string mailbox = null)
+        {
+            var folder = Open(mailbox);
+            folder.AddFlags(new UniqueId(uid), MessageFlags.Deleted, true);
+            folder.Expunge();
+        }
+
         public void CreateMailbox(string mailbox)
         {
             var separator = _client.PersonalNamespaces[0].DirectorySeparator;

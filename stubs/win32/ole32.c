@@ -1,7 +1,8 @@
 /* Stands in for Windows' ole32.dll under Mono: CoCreateInstance serves the Shell.Application
  * class, whose NameSpace(drive).Self.Name = label records the drive's label and prints it on
- * stderr. The interfaces are laid out as src/Shell32/Shell32Patch.cs declares them: IUnknown,
- * IDispatch, then the declared members. */
+ * stderr. The interfaces are laid out as Mono reads src/Shell32/Shell32Patch.cs: IUnknown,
+ * IDispatch, then the declared members, where a _VtblGap placeholder takes one slot (Windows'
+ * runtime gives it the number of slots that its name ends with). */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -99,7 +100,7 @@ static Object *New(void **vtable, const GUID *iid, const char *drive)
     return object;
 }
 
-/* FolderItem: Name's getter and setter. */
+/* FolderItem: the gap before Name, then Name's getter and setter. */
 static HRESULT FolderItem_PutName(Object *self, BSTR name)
 {
     Utf8(name, self->label, sizeof self->label);
@@ -109,10 +110,10 @@ static HRESULT FolderItem_PutName(Object *self, BSTR name)
 
 static void *FolderItemVtable[] = {
     QueryInterface, AddRef, Release, GetTypeInfoCount, NotImplemented, NotImplemented, NotImplemented,
-    NotImplemented, FolderItem_PutName
+    NotImplemented, NotImplemented, FolderItem_PutName
 };
 
-/* Folder2: Title, then Self. */
+/* Folder2: Title, the gap for Folder's other members, then Self. */
 static HRESULT Folder_GetSelf(Object *self, Object **item)
 {
     *item = New(FolderItemVtable, &IID_FolderItem, self->drive);
@@ -121,10 +122,11 @@ static HRESULT Folder_GetSelf(Object *self, Object **item)
 
 static void *FolderVtable[] = {
     QueryInterface, AddRef, Release, GetTypeInfoCount, NotImplemented, NotImplemented, NotImplemented,
-    NotImplemented, Folder_GetSelf
+    NotImplemented, NotImplemented, Folder_GetSelf
 };
 
-/* Shell: NameSpace, with the folder passed as a VARIANT that holds its path. */
+/* Shell: the gap before NameSpace, then NameSpace, with the folder passed as a VARIANT that holds
+ * its path. */
 static HRESULT Shell_NameSpace(Object *self, VARIANT folder, Object **result)
 {
     char path[260];
@@ -137,7 +139,7 @@ static HRESULT Shell_NameSpace(Object *self, VARIANT folder, Object **result)
 
 static void *ShellVtable[] = {
     QueryInterface, AddRef, Release, GetTypeInfoCount, NotImplemented, NotImplemented, NotImplemented,
-    Shell_NameSpace
+    NotImplemented, Shell_NameSpace
 };
 
 HRESULT CoCreateInstance(const GUID *clsid, void *outer, unsigned context, const GUID *iid, void **out)

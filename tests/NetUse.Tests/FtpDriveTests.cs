@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace NetUse.Tests
@@ -77,6 +79,33 @@ namespace NetUse.Tests
             Assert.Contains("<D:href>/fresh/</D:href>", listing);
             Assert.Contains("<D:href>/fresh.txt</D:href>", listing);
             Assert.Contains("<D:href>/hello-copy.txt</D:href>", listing);
+        }
+
+        [Fact]
+        public void TheListedRootShowsTheServersModificationTime()
+        {
+            Servers.Dav("PROPFIND", _drive.Url);
+            Directory.SetLastWriteTimeUtc(_drive.Server.Folder, new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc));
+            Assert.Contains("<D:getlastmodified>Thu, 02 Jan 2020 03:04:05 GMT</D:getlastmodified>", Servers.Dav("PROPFIND", _drive.Url, depth: "0").Body);
+        }
+
+        [Fact]
+        public void AnExpiredConnectionIsClosedWhenTheNextOneOpens()
+        {
+            using (var server = new FtpServer())
+            {
+                var controller = new NetUseController();
+                var connection = server.Connection("E:");
+                connection.CacheTimeout = 1000;
+                var url = Servers.Connect(controller, connection);
+                for (var i = 0; i < 3; i++)
+                {
+                    Assert.Equal((200, "hello from ftp"), Servers.Dav("GET", url + "hello.txt"));
+                    Thread.Sleep(1500);
+                }
+                Assert.Equal(1, Servers.Established(server.Port));
+                Servers.Disconnect(controller, connection);
+            }
         }
 
         [Fact]

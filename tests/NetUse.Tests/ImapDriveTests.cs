@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace NetUse.Tests
@@ -43,6 +45,10 @@ namespace NetUse.Tests
             Assert.Equal(404, Servers.Dav("PROPFIND", _drive.Url + "NoSuchName").Status);
             Assert.Equal((200, "Hello body"), Body(Servers.Dav("GET", _drive.Url + "INBOX/Hello")));
 
+            Assert.Equal(204, Servers.Dav("DELETE", _drive.Url + "INBOX/Spam").Status);
+            Assert.Equal("", _drive.Server.Doveadm("search -u tester mailbox INBOX subject Spam"));
+            Assert.Contains("INBOX", _drive.Server.Doveadm("mailbox list -u tester").Split('\n'));
+
             Assert.Equal(204, Servers.Dav("DELETE", _drive.Url + "Archive").Status);
             Assert.DoesNotContain("Archive", _drive.Server.Doveadm("mailbox list -u tester").Split('\n'));
             Assert.DoesNotContain("<D:href>/Archive/</D:href>", Servers.Dav("PROPFIND", _drive.Url).Body);
@@ -61,6 +67,14 @@ namespace NetUse.Tests
             Servers.Dav("PROPFIND", _drive.Url + "INBOX");
             Assert.Equal((200, "Report body"), Body(Servers.Dav("GET", _drive.Url + "INBOX/Report")));
             Assert.Equal((200, "Nested body"), Body(Servers.Dav("GET", _drive.Url + "INBOX/Sub/Nested")));
+        }
+
+        [Fact]
+        public void MessagesWithTheSameSubjectHavePathsOfTheirOwn()
+        {
+            var deep = Servers.Dav("PROPFIND", _drive.Url + "INBOX/Sub/Deep").Body;
+            var twins = Regex.Matches(deep, "<D:href>(/INBOX/Sub/Deep/Twin[^<]*)</D:href>").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
+            Assert.Equal(new[] { "First twin", "Second twin" }, twins.Select(href => Body(Servers.Dav("GET", _drive.Url + href.TrimStart('/'))).Item2));
         }
 
         [Fact]

@@ -66,6 +66,15 @@ namespace NetUse.Tests
             throw new TimeoutException(file + " did not listen on " + port);
         }
 
+        /// <summary>
+        /// Counts the TCP connections to 127.0.0.1:port that are established on this machine.
+        /// </summary>
+        public static int Established(int port)
+        {
+            return File.ReadLines("/proc/net/tcp").Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                .Count(fields => fields[2] == $"0100007F:{port:X4}" && fields[3] == "01");
+        }
+
         public static string TempFolder()
         {
             var folder = Path.Combine(Path.GetTempPath(), "netuse-" + Guid.NewGuid().ToString("N"));
@@ -189,7 +198,8 @@ namespace NetUse.Tests
 
     /// <summary>
     /// Debian's dovecot over TLS with a throwaway certificate for localhost that Mono trusts,
-    /// and a user whose mailboxes are INBOX, INBOX/Sub, INBOX/Sub/Deep and Archive.
+    /// and a user whose mailboxes are INBOX, INBOX/Sub, INBOX/Sub/Deep and Archive; two messages
+    /// in INBOX/Sub/Deep share a subject.
     /// </summary>
     public sealed class ImapServer : IDisposable
     {
@@ -241,8 +251,11 @@ service imap-login {{
             Doveadm("mailbox create -u tester INBOX/Sub INBOX/Sub/Deep Archive");
             Save("INBOX", "Hello", null, "Hello body");
             Save("INBOX", "Report", "<report@example.test>", "Report body");
+            Save("INBOX", "Spam", null, "Spam body");
             Save("INBOX/Sub", "Nested", "<nested@example.test>", "Nested body");
             Save("INBOX/Sub/Deep", "Plan", null, "Plan body");
+            Save("INBOX/Sub/Deep", "Twin", null, "First twin");
+            Save("INBOX/Sub/Deep", "Twin", null, "Second twin");
             Save("Archive", "Old", null, "Old body");
         }
 

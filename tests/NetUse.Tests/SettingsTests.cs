@@ -47,6 +47,7 @@ namespace NetUse.Tests
             Assert.True(UpdatesController.VersionCompare("1.3.0", "1.2.9"));
             Assert.False(UpdatesController.VersionCompare("1.2.0", "1.3.0"));
             Assert.False(UpdatesController.VersionCompare("1.2.3", "1.2.3"));
+            Assert.False(UpdatesController.VersionCompare("1.2.3", "1.2.3.0"));
             Assert.True(UpdatesController.VersionCompare("1.2.10", "1.2.9"));
         }
     }

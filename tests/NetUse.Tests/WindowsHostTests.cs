@@ -38,6 +38,36 @@ namespace NetUse.Tests
         }
 
         [Fact]
+        public void ConnectingAgainRemapsAnUnmappedDriveToItsServer()
+        {
+            var controller = new NetUseController();
+            var connection = _server.Connection("R:");
+            var url = Servers.Connect(controller, connection);
+            // The drive is unmapped outside NetUse, while its server keeps running.
+            Assert.Equal(0u, Win32API.WNetCancelConnection2("R:", 0, true));
+            var connected = new ManualResetEventSlim();
+            controller.Connected += id => connected.Set();
+
+            controller.ConnectDrive(connection);
+            Assert.True(connected.Wait(30000));
+            Assert.Contains($"Connecting R: to {url}", connection.Log.Select(e => e.Message));
+            Servers.Disconnect(controller, connection);
+        }
+
+        [Fact]
+        public void ADriveConnectsForAConnectionTheSettingsDoNotHold()
+        {
+            var controller = new NetUseController();
+            var connection = _server.Connection("U:");
+            var connected = new ManualResetEventSlim();
+            controller.Connected += id => { if (id == connection.ID) connected.Set(); };
+
+            controller.ConnectDrive(connection);
+            Assert.True(connected.Wait(30000));
+            Servers.Disconnect(controller, connection);
+        }
+
+        [Fact]
         public void ASecondConnectionOnTheSameLetterFails()
         {
             var controller = new NetUseController();

@@ -89,7 +89,7 @@ namespace NetUse.Configuration
         public int DataConnectionReadTimeout { get; set; } = 15000;
 
         [Category("Advanced")]
-        [DefaultValue(FtpDataConnectionType.PASVEX)]
+        [DefaultValue(FtpDataConnectionType.PASV)]
         [Description(
             "Data connection type, default is AutoPassive which tries a connection with EPSV first and if it fails then tries PASV before giving up. If you know exactly which kind of connection you need you can slightly increase performance by defining a specific type of passive or active data connection here. The default value is AutoPassive")]
         [DisplayName("Data Connection Type")]
@@ -144,14 +144,14 @@ namespace NetUse.Configuration
         /// the limit.
         /// </summary>
         [Category("Advanced")]
-        [DefaultValue(0)]
+        [DefaultValue(typeof(uint), "0")]
         [Description(
             "Rate limit for uploads in kbyte/s. Set this to 0 for unlimited speed.")]
         [DisplayName("Upload Rate Limit")]
         public uint UploadRateLimit { get; set; } = 0;
 
         [Category("Advanced")]
-        [DefaultValue(0)]
+        [DefaultValue(typeof(uint), "0")]
         [Description(
             "Rate limit for downloads in kbytes/s. Set this to 0 for unlimited speed. The default value is 0.")]
         [DisplayName("Download Rate Limit")]

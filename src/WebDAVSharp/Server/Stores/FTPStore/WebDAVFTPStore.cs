@@ -21,6 +21,10 @@ namespace WebDAVSharp.Server.Stores.FTPStore
 
         private ObjectCache _cache = null;
         /// <summary>
+        /// The client each thread made last, closed once the cache has let it expire.
+        /// </summary>
+        private readonly ThreadLocal<FtpClient> _threadClient = new ThreadLocal<FtpClient>();
+        /// <summary>
         /// Lifetime in milliseconds of a cached FTP connection; 60000 means each thread reconnects
         /// at most once a minute. Listing and object entries use a fixed 60 seconds instead.
         /// </summary>
@@ -57,9 +61,8 @@ namespace WebDAVSharp.Server.Stores.FTPStore
             if (_cache == null)
                 return;
 
-            // GetValues with a null region and no keys is used here to enumerate the cache
-            // contents.
-            var caches = _cache.GetValues(null, new string[0]);
+            // GetValues is asked for every key the cache holds.
+            var caches = _cache.GetValues(null, _cache.Select(x => x.Key).ToArray());
 
             if (caches == null)
                 return;
@@ -92,6 +95,8 @@ namespace WebDAVSharp.Server.Stores.FTPStore
                 var client = _cache[cid] as FtpClient;
                 if (client == null)
                 {
+                    // This thread's expired client is closed before the next one is made.
+                    _threadClient.Value?.Dispose();
                     client = new FtpClient(host, user, pass, port, Config, this);
                     client.Config.LogToConsole = false;
                     client.Connect();
@@ -99,6 +104,7 @@ namespace WebDAVSharp.Server.Stores.FTPStore
                     // MemoryCache.Add does not replace an existing key; if another entry already
                     // holds this id, the fresh client is returned but not cached.
                     _cache.Add(cid, client, new CacheItemPolicy() { AbsoluteExpiration = DateTimeOffset.Now.AddMilliseconds(AbsoluteExpiration) });
+                    _threadClient.Value = client;
                 }             
                 return client;
             }
@@ -168,10 +174,9 @@ namespace WebDAVSharp.Server.Stores.FTPStore
         /// </summary>
         public FtpListItem GetObjectInfo(string path, bool forceUpdate = false)
         {
-            // A cached listing array under this path yields null here rather than falling through
-            // to the server.
-            if (_cache.Contains(path) && !forceUpdate)
-                return _cache[path] as FtpListItem;
+            // A cached listing array under this path is no item info, so the server is asked.
+            if (_cache[path] is FtpListItem cached && !forceUpdate)
+                return cached;
 
             // The root is listed first so its children become cached before the root lookup
             // itself.

@@ -13,7 +13,7 @@ namespace WebDAVSharp.Server.Stores.FTPStore
     internal class WebDavFTPStoreCollection  : WebDavFTPStoreItem, IWebDavStoreCollection
     {
         /// <summary>
-        /// Used only as the parent passed to the item returned by CopyItemHere.
+        /// The collection this one lies in.
         /// </summary>
         private readonly WebDavFTPStoreCollection _parentCollection;
         private readonly string _path;
@@ -77,7 +77,8 @@ namespace WebDAVSharp.Server.Stores.FTPStore
 
         /// <summary>
         /// Copies through a local temp file: download, then upload under the new name. With
-        /// includeContent ignored, directories go through the same file path.
+        /// includeContent ignored, directories go through the same file path. Returns null when
+        /// either transfer fails.
         /// </summary>
         public IWebDavStoreItem CopyItemHere(IWebDavStoreItem source, string destinationName, bool includeContent)
         {
@@ -85,21 +86,26 @@ namespace WebDAVSharp.Server.Stores.FTPStore
                 return null;
 
             var tmp = System.IO.Path.GetTempFileName();
-            // ダウンロード
-            var ret = _store.Client.DownloadFile(tmp, source.ItemPath, FtpLocalExists.Resume);
-            // Path.Combine uses backslashes on Windows when ItemPath does not end in a separator,
-            // unlike CreateCollection which normalises them.
-            var destinationPath = System.IO.Path.Combine(ItemPath, destinationName);
-            if (ret == FtpStatus.Success)
+            try
             {
-                // アップロード
-                _store.Client.UploadFile(tmp, destinationPath, FtpRemoteExists.Overwrite);
-                _store.Cache.Remove(ItemPath);
+                // ダウンロード
+                var ret = _store.Client.DownloadFile(tmp, source.ItemPath, FtpLocalExists.Resume);
+                // Backslashes from Path.Combine on Windows are turned into FTP slashes, as
+                // CreateCollection does.
+                var destinationPath = System.IO.Path.Combine(ItemPath, destinationName).Replace("\\", "/");
+                if (ret == FtpStatus.Success)
+                {
+                    // アップロード
+                    ret = _store.Client.UploadFile(tmp, destinationPath, FtpRemoteExists.Overwrite);
+                    _store.Cache.Remove(ItemPath);
+                }
+                return ret == FtpStatus.Success ? new WebDavFTPStoreItem(this, _store, destinationPath) : null;
             }
-            // The temp file is removed whether or not the upload ran; an exception above skips
-            // this.
-            File.Delete(tmp);
-            return new WebDavFTPStoreItem(_parentCollection, _store, destinationPath);
+            finally
+            {
+                // The temp file is removed whether or not the copy went through.
+                File.Delete(tmp);
+            }
         }
 
         /// <summary>
@@ -130,8 +136,8 @@ namespace WebDAVSharp.Server.Stores.FTPStore
                 throw new ArgumentException("Invalid name.", nameof(name));
 
             // Only builds the item; nothing is created on the server until a write stream is
-            // opened.
-            var filepath = System.IO.Path.Combine(_path, name);
+            // opened. Backslashes from Path.Combine on Windows are turned into FTP slashes.
+            var filepath = System.IO.Path.Combine(_path, name).Replace("\\", "/");
             return new WebDavFTPStoreDocument(this, _store, filepath);
         }
 

@@ -103,12 +103,13 @@ namespace WebDAVSharp.Server.Stores.FTPStore
             set
             {
                 // The new name stays in the same directory; GetDirectoryName returns null for a
-                // root path, which makes Combine throw.
-                var path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(_path), value);
+                // root path, which makes Combine throw. Backslashes from Windows are turned into
+                // FTP slashes.
+                var path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(_path), value).Replace("\\", "/");
                 _store.Client.Rename(_path, path);
                 _store.Cache.Remove(_path);
-                // Refreshes the old path, not the new one, after the rename.
-                _store.GetObjectInfo(_path, true);
+                // The new path's info is read afresh after the rename.
+                _store.GetObjectInfo(path, true);
             }
         }
 

@@ -53,7 +53,7 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
             if (_cache == null)
                 return;
 
-            var caches = _cache.GetValues(null, new string[0]);
+            var caches = _cache.GetValues(null, _cache.Select(x => x.Key).ToArray());
 
             if (caches == null)
                 return;
@@ -154,10 +154,10 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
         {
             MailboxInfo mailboxInfo = Client.GetMailboxInfo(path);
             List<System.Net.Mail.MailMessage> messageList = new List<System.Net.Mail.MailMessage>();
-            // Starts from zero, while IMAP UIDs start at 1.
-            for (uint i = 0; i < mailboxInfo.Messages; ++i)
+            // IMAP UIDs start at 1; the messages are read from the mailbox that path names.
+            for (uint i = 1; i <= mailboxInfo.Messages; ++i)
             {
-                var message = Client.GetMessage(i, FetchOptions.HeadersOnly, true);
+                var message = Client.GetMessage(i, FetchOptions.HeadersOnly, true, path);
                 messageList.Add(message);
             }
 
@@ -200,9 +200,10 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
             if (uids != null && uids.Any())
             {
                 mailMessage = Client.GetMessage(uids.First(), FetchOptions.HeadersOnly, true, mailbox);
-                // The UID is kept in X-UID, as the listing does, for OpenReadStream.
+                // The UID is kept in X-UID, as the listing does, for OpenReadStream. Set replaces
+                // what is cached, so that forceUpdate refreshes it.
                 mailMessage.Headers["X-UID"] = uids.First().ToString();
-                _cache.Add(path, mailMessage, new CacheItemPolicy() { AbsoluteExpiration = DateTimeOffset.Now.AddSeconds(60) });
+                _cache.Set(path, mailMessage, new CacheItemPolicy() { AbsoluteExpiration = DateTimeOffset.Now.AddSeconds(60) });
             }
 
             return mailMessage;
@@ -299,8 +300,8 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
                     var boxname = item.Name;
                     if (root != "")
                     {
-                        // Replace removes every occurrence of root, not just the leading one.
-                        boxname = boxname.Replace(root, "");
+                        // Only the leading root is removed.
+                        boxname = boxname.Substring(root.Length);
                     }
 
                     // Keeps one level below root: with root "Inbox/", "Inbox/A/B" gives "Inbox/A".

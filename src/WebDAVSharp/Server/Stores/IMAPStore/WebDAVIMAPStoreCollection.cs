@@ -75,13 +75,15 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
                                 // OpenReadStream fetches the message by it.
                                 msgenu.Current.Headers["X-UID"] = uidenu.Current.ToString();
 
-                                // Messages are named by subject, so two messages with the same
-                                // subject share a path and a cache entry.
-                                var path = ItemPath + "/" + msgenu.Current.Subject;
+                                // Messages are named by subject; a name met before in this listing
+                                // gets the UID after it, so that each message has a path of its own.
+                                var name = msgenu.Current.Subject;
+                                if (list.Exists(x => x.Name == name))
+                                    name += " (" + uidenu.Current + ")";
+                                var path = ItemPath + "/" + name;
                                 // ディレクトリエントリーにメール情報を追加
                                 list.Add(new WebDavIMAPStoreDocument(this, _store, path, msgenu.Current, mailboxInfo));
-                                // Add keeps any existing entry, so the first message cached under
-                                // a subject path stays.
+                                // Add keeps any entry already cached under this path.
                                 _store.SetObjectInfo(path, msgenu.Current);
                             }
                         }
@@ -118,8 +120,9 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
         /// <param name="name">オブジェクト名</param>
         public IWebDavStoreDocument CreateDocument(string name)
         {
-            // Only builds the item with no message; nothing is stored on the server.
-            var filepath = System.IO.Path.Combine(_path, name);
+            // Only builds the item with no message; nothing is stored on the server. The path is
+            // joined with a slash, as everywhere else in this store.
+            var filepath = _path.TrimEnd('/') + "/" + name;
             return new WebDavIMAPStoreDocument(this, _store, filepath, null, null);
         }
 
@@ -129,10 +132,19 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
         /// <param name="item">削除オブジェクト対象</param>
         public void Delete(IWebDavStoreItem item)
         {
-            // Calls DeleteMailbox for documents too, since it does not check IsCollection. The
-            // cached mailbox list is dropped, as CreateCollection does, so the mailbox lists no more.
-            _store.Client.DeleteMailbox(item.ItemPath);
-            _store.Cache.Remove("#mailbox#");
+            // For a mailbox, the cached mailbox list is dropped, as CreateCollection does, so the
+            // mailbox lists no more. A message is deleted from this mailbox by the UID kept in its
+            // X-UID header.
+            if (item.IsCollection)
+            {
+                _store.Client.DeleteMailbox(item.ItemPath);
+                _store.Cache.Remove("#mailbox#");
+            }
+            else
+            {
+                _store.Client.DeleteMessage(uint.Parse(_store.GetObjectInfo(item.ItemPath).Headers["X-UID"]), _path);
+                _store.Cache.Remove(item.ItemPath);
+            }
         }
 
         /// <summary>

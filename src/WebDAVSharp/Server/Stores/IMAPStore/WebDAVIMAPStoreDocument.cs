@@ -27,8 +27,10 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
         #region IWebDavStoreDocument Member
         /// <summary>
         /// ファイルサイズ取得
+        /// The UTF-8 bytes of the body that OpenReadStream writes; none for a document with no
+        /// message, or with only its headers fetched.
         /// </summary>
-        public long Size => _mailMessage.Body.Length;
+        public long Size => System.Text.Encoding.UTF8.GetByteCount(_mailMessage?.Body ?? "");
 
         /// <summary>
         /// MIMEタイプ記載を取得
