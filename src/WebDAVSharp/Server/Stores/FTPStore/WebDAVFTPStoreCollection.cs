@@ -12,10 +12,6 @@ namespace WebDAVSharp.Server.Stores.FTPStore
     /// </summary>
     internal class WebDavFTPStoreCollection  : WebDavFTPStoreItem, IWebDavStoreCollection
     {
-        /// <summary>
-        /// The collection this one lies in.
-        /// </summary>
-        private readonly WebDavFTPStoreCollection _parentCollection;
         private readonly string _path;
         
         /// <summary>
@@ -27,7 +23,6 @@ namespace WebDAVSharp.Server.Stores.FTPStore
         public WebDavFTPStoreCollection(WebDavFTPStoreCollection parentCollection, IWebDavFTPStore store, string path)
             : base(parentCollection, store, path)
         {
-            _parentCollection = parentCollection;
             _path = path;
         }
 
