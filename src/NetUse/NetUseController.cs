@@ -370,13 +370,12 @@ namespace NetUse
             // thread.
             var thread = new Thread(() =>
             {
-                // Flag 1 is CONNECT_UPDATE_PROFILE, which also removes the persistent mapping.
-                // force=false lets the call fail while files on the drive are open.
-                uint result = WNetCancelConnection2(driveLetter, 1, false);
+                // CONNECT_UPDATE_PROFILE also removes the persistent mapping. force=false lets the
+                // call fail while files on the drive are open.
+                uint result = WNetCancelConnection2(driveLetter, CONNECT_UPDATE_PROFILE, false);
                 var sb = new StringBuilder(2048);
-                // 4608 is FROM_SYSTEM | IGNORE_INSERTS (0x1000 | 0x200); it turns the Win32 result
-                // code into readable text for the log.
-                FormatMessage(4608, IntPtr.Zero, result, 0, sb, (uint)sb.Capacity, IntPtr.Zero);
+                // FormatMessage turns the Win32 result code into readable text for the log.
+                FormatMessage((uint)(FORMAT_MESSAGE.FROM_SYSTEM | FORMAT_MESSAGE.IGNORE_INSERTS), IntPtr.Zero, result, 0, sb, (uint)sb.Capacity, IntPtr.Zero);
                 if (LogEvent != null)
                     LogEvent.Invoke(new NetUseTraceEvent
                     {
@@ -485,11 +484,10 @@ namespace NetUse
                     RemoteName = uri.ToString()
                 };
 
-                // Flag 5 is CONNECT_UPDATE_PROFILE | CONNECT_TEMPORARY (1 | 4). The null password
-                // and username use the current user's credentials.
-                uint result = WNetAddConnection2(netResource, null, null, 5);
+                // The null password and username use the current user's credentials.
+                uint result = WNetAddConnection2(netResource, null, null, CONNECT_UPDATE_PROFILE | CONNECT_TEMPORARY);
                 var sb = new StringBuilder(2048);
-                FormatMessage(4608, IntPtr.Zero, result, 0, sb, (uint)sb.Capacity, IntPtr.Zero);
+                FormatMessage((uint)(FORMAT_MESSAGE.FROM_SYSTEM | FORMAT_MESSAGE.IGNORE_INSERTS), IntPtr.Zero, result, 0, sb, (uint)sb.Capacity, IntPtr.Zero);
                 if (LogEvent != null)
                     LogEvent.Invoke(new NetUseTraceEvent
                     {
@@ -502,7 +500,7 @@ namespace NetUse
                 // On success the status is set and Connected is raised on this worker thread. On
                 // failure the server of a connection the settings still hold is torn down again
                 // through DisconnectDrive.
-                if (result == 0)
+                if (result == NO_ERROR)
                 {
                     // The lookup happens inside the thread; if the connection was removed from
                     // settings in the meantime, connection is null here and has no status to set.
