@@ -109,8 +109,7 @@ namespace NetUse
         /// </summary>
         public void SaveSettings(AppSettings settings)
         {
-            var cc = new ConfigurationController();
-            cc.Save(settings);
+            new ConfigurationController().Save(settings);
             this.Settings = settings;
         }
 

@@ -60,8 +60,7 @@ namespace NetUse.Configuration
                             using (var ms = new MemoryStream(ProtectedData.Unprotect(bytes, Encoding.UTF8.GetBytes(Entropy), DataProtectionScope.LocalMachine)))
                             {
                                 var bf = new BinaryFormatter();
-                                var result = (AppSettings)bf.Deserialize(ms);
-                                return result;
+                                return (AppSettings)bf.Deserialize(ms);
                             }
                         }
                         catch (Exception ex)

@@ -182,7 +182,7 @@ namespace WebDAVSharp.Server.Stores.FTPStore
             // itself.
             if(path == "/")
             {
-                var n = GetListingInfo(path);
+                GetListingInfo(path);
             }
 
             var fileinfo = Client.GetObjectInfo(path);

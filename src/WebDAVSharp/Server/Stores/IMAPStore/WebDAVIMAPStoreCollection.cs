@@ -184,7 +184,6 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
         /// </summary>
         public IWebDavStoreItem MoveItemHere(IWebDavStoreItem source, string destinationName)
         {
-            var destPath = _path + "/" + destinationName;
             return null;
         }
 

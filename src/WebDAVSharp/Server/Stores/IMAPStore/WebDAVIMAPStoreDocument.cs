@@ -47,7 +47,6 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
         /// </summary>
         public Stream OpenReadStream()
         {
-            var messageid = _mailMessage.Headers["Message-ID"];
             // The UID was kept in X-UID while listing.
             uint uid = uint.Parse(_mailMessage.Headers["X-UID"]);
             // The message is fetched in full from its own mailbox, replacing the header-only copy.

@@ -76,7 +76,6 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
                         sent = date.ToString();
                     }
                     // Any parse failure is caught below and falls back to the current time.
-                    DateTime.Parse(sent);
                     date = DateTime.Parse(sent);
                 }
                 catch(Exception ex)
@@ -106,7 +105,6 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
                         date = DateTime.Now;
                         sent = date.ToString();
                     }
-                    DateTime.Parse(sent);
                     date = DateTime.Parse(sent);
                 }
                 catch (Exception ex)
