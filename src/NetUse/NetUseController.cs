@@ -424,17 +424,17 @@ namespace NetUse
         }
 
         [STAThread]
-        public bool SetVolumeLabel(string volumeName, string label, string mapPoint2 = null)
+        public bool SetVolumeLabel(string volumeName, string label, string mapPoint = null)
         {
             try
             {
                 RegDisablePredefinedCache();
                 // When a MountPoints2 key is supplied, Explorer's _LabelFromReg value sets the
                 // label, in addition to renaming through the shell below.
-                if (mapPoint2 != null)
+                if (mapPoint != null)
                     using (RegistryKey regkey =
                         Registry.CurrentUser.CreateSubKey(
-                            @"Software\Microsoft\Windows\CurrentVersion\Explorer\MountPoints2\" + mapPoint2))
+                            @"Software\Microsoft\Windows\CurrentVersion\Explorer\MountPoints2\" + mapPoint))
                     {
                         regkey.SetValue("_LabelFromReg", label);
                     }

@@ -34,12 +34,12 @@ namespace WebDAVSharp.Server.Stores.FTPStore
         {
             get
             {
-                var pedrivelist = _store.GetListingInfo(ItemPath);
+                var listing = _store.GetListingInfo(ItemPath);
                 var list = new List<IWebDavStoreItem>();
 
-                if (pedrivelist != null)
+                if (listing != null)
                 {
-                    foreach (var item in pedrivelist)
+                    foreach (var item in listing)
                     {
                         if (item.Type == FtpObjectType.Directory)
                         {

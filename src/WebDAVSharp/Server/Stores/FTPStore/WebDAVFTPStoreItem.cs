@@ -36,8 +36,8 @@ namespace WebDAVSharp.Server.Stores.FTPStore
                     return true;
                 // Null info counts as a directory, so a path the server cannot describe is treated
                 // as a collection.
-                var list = _store.GetObjectInfo(_path);
-                return list == null || list.Type == FtpObjectType.Directory;
+                var info = _store.GetObjectInfo(_path);
+                return info == null || info.Type == FtpObjectType.Directory;
             }
         }
 

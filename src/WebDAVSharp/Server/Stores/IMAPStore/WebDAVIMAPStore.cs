@@ -223,27 +223,27 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
             // ディレクトリ存在チェック
             foreach (var path in mailboxList)
             {
-                var mailBoxInfo = "";
+                var mailboxName = "";
                 // Every ancestor of a path is added as well; "A/B/C" yields "A", "A/B" and
                 // "A/B/C", so intermediate folders appear even if not listed.
                 foreach (var boxname in path.Split(new char[] { '/' }))
                 {
-                    mailBoxInfo += boxname;
-                    if (mailBoxInfoExList.Find((x) => x.Name == mailBoxInfo) == null)
+                    mailboxName += boxname;
+                    if (mailBoxInfoExList.Find((x) => x.Name == mailboxName) == null)
                     {
                         try
                         {
-                            var info = Client.GetMailboxInfo(mailBoxInfo);
+                            var info = Client.GetMailboxInfo(mailboxName);
                             mailBoxInfoExList.Add(new MailboxInfoEx(info));
                         }
                         catch (Exception ex)
                         {
                             // A mailbox the server will not describe still appears, with zero
                             // counts.
-                            mailBoxInfoExList.Add(new MailboxInfoEx(mailBoxInfo));
+                            mailBoxInfoExList.Add(new MailboxInfoEx(mailboxName));
                         }
                     }
-                    mailBoxInfo += "/";
+                    mailboxName += "/";
                 }
             }
 

@@ -40,9 +40,9 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
             {
                 List<IWebDavStoreItem> list = new List<IWebDavStoreItem>();
 
-                var boxinfoex = _store.GetMailBoxInfo(ItemPath);
+                var mailboxes = _store.GetMailBoxInfo(ItemPath);
                     
-                foreach (var item in boxinfoex)
+                foreach (var item in mailboxes)
                 {
                     // Directory
                     list.Add(new WebDavIMAPStoreCollection(this, _store, item));
