@@ -18,7 +18,7 @@ namespace NetUse.Tests
     }
 
     /// <summary>
-    /// Job 3: an FTP connection as a drive, through NetUseController.ConnectDrive and its WebDAV
+    /// An FTP connection as a drive, through NetUseController.ConnectDrive and its WebDAV
     /// server, each change checked in the FTP server's folder.
     /// </summary>
     public class FtpDriveTests : IClassFixture<FtpDrive>

@@ -15,7 +15,7 @@ namespace NetUse.Tests
     }
 
     /// <summary>
-    /// Job 4: an IMAP connection as a drive, through NetUseController.ConnectDrive and its WebDAV
+    /// An IMAP connection as a drive, through NetUseController.ConnectDrive and its WebDAV
     /// server, on a dovecot that listens on a port other than 993.
     /// </summary>
     public class ImapDriveTests : IClassFixture<ImapDrive>

@@ -11,7 +11,7 @@ using Xunit;
 namespace NetUse.Tests
 {
     /// <summary>
-    /// Jobs 1 and 6: NetUse started as a user starts it, and the main form over saved settings.
+    /// NetUse started as a user starts it, and the main form over saved settings.
     /// </summary>
     public class ProgramTests
     {

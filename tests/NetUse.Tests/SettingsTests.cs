@@ -5,7 +5,7 @@ using Xunit;
 namespace NetUse.Tests
 {
     /// <summary>
-    /// Job 2 and job 10: the settings file and the update check's version rule.
+    /// The settings file and the update check's version rule.
     /// </summary>
     public class SettingsTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace NetUse.Tests
 {
     /// <summary>
-    /// Jobs 5, 7, 8 and 9: drive mapping, log and status, the drive label and start at logon,
+    /// Drive mapping, log and status, the drive label and start at logon,
     /// through NetUseController and the Windows stand-ins.
     /// </summary>
     public class WindowsHostTests : IDisposable
