@@ -156,7 +156,7 @@ namespace NetUse
 
         private int NextFreePort()
         {
-            // The search starts at a random port in 9000..8499+1 and walks upward with no upper
+            // The search starts at a random port in 9000..9499 and walks upward with no upper
             // bound until it finds a free listener port.
             var port = new Random().Next(9000, 9500);
             while (IsPortFree(port) == false) { port++; }

@@ -35,8 +35,7 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
             if (host == null)
                 throw new ArgumentNullException(nameof(host));
 
-            // The cache carries the same name as the FTP store's.
-            _cache = new MemoryCache("WebDavFTPStore");
+            _cache = new MemoryCache("WebDavIMAPStore");
             this._user = user;
             this._pass = pass;
             this._port = port;
