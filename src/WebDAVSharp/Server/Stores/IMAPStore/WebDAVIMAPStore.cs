@@ -281,14 +281,9 @@ namespace WebDAVSharp.Server.Stores.IMAPStore
                 path = path.Substring(1);
 
             string root = "";
-            if (path.Contains("/"))
+            if(path.Length > 0)
             {
-                // A nested name becomes a prefix too: "Inbox/Sub" gives "Inbox/Sub/".
-                root = path + "/";
-            }
-            else if(path.Length > 0)
-            {
-                // A top-level name becomes a prefix: "Inbox" gives "Inbox/".
+                // A name becomes a prefix: "Inbox" gives "Inbox/", "Inbox/Sub" gives "Inbox/Sub/".
                 root = path + "/";
             }
 
